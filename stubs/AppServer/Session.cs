@@ -120,7 +120,7 @@ namespace AppServer
         {
             using var transaction = Database.BeginTransaction();
             foreach (string command in pDataIN)
-                Command(command, NoValues).ExecuteNonQuery();
+                new SqliteCommand(command, Database, transaction).ExecuteNonQuery();
             transaction.Commit();
             return pDataIN.Length;
         }
@@ -131,8 +131,12 @@ namespace AppServer
         public void BuscarPathProgramaArreglo(object[] pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object[] pDataOUT) =>
             pDataOUT = pArrPrograma.Select(codigo => Scalar("select path from programas where codigo = @p1", new[] { codigo }) ?? "").ToArray();
 
+        /// <summary>
+        /// The names in one string, separated by commas: the contract names no known type for
+        /// this operation, so it carries no array.
+        /// </summary>
         public object AS_GetProviderNames() =>
-            Rows("select name from sqlite_master where type = 'table'", NoValues).Select(row => ((object[])row)[0]).ToArray();
+            string.Join(",", Rows("select name from sqlite_master where type = 'table'", NoValues).Select(row => ((object[])row)[0]));
 
         public object AS_GetParams(string ProviderName, ref object OwnerData) => Columns(ProviderName);
 
