@@ -54,12 +54,15 @@ namespace AppServer
             return value is DBNull ? null : value;
         }
 
+        IEnumerable<object> TableNames() =>
+            Rows("select name from sqlite_master where type = 'table'", NoValues).Select(row => ((object[])row)[0]);
+
         /// <summary>
         /// The provider's table name, quoted; an unknown provider is an error.
         /// </summary>
         string Table(string provider)
         {
-            if (!Rows("select name from sqlite_master where type = 'table'", NoValues).Any(row => provider.Equals(((object[])row)[0])))
+            if (!TableNames().Contains(provider))
                 throw new Exception("Provider no existe: " + provider);
             return "\"" + provider + "\"";
         }
@@ -135,8 +138,7 @@ namespace AppServer
         /// The names in one string, separated by commas: the contract names no known type for
         /// this operation, so it carries no array.
         /// </summary>
-        public object AS_GetProviderNames() =>
-            string.Join(",", Rows("select name from sqlite_master where type = 'table'", NoValues).Select(row => ((object[])row)[0]));
+        public object AS_GetProviderNames() => string.Join(",", TableNames());
 
         public object AS_GetParams(string ProviderName, ref object OwnerData) => Columns(ProviderName);
 
