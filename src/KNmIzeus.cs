@@ -51,9 +51,8 @@ namespace KNmIzeusBD
 		/// <param name="OwnerData">Propietario de la información</param>
 		public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
 		{
-			// On a communication failure or timeout the call reconnects, logs in again and retries
-			// exactly once; an exception from the retry is thrown from inside the catch block and
-			// reaches the caller unwrapped.
+			// On a communication failure or timeout the call reconnects and logs in again, but the
+			// delta is not sent again, since the first call may have reached the server.
 			try 
 			{
                 object o = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -72,28 +71,15 @@ namespace KNmIzeusBD
 				// the general catch below.
 				throw new System.Runtime.InteropServices.COMException(Ex.Message);
 			}
-            catch (CommunicationException)
+            catch (CommunicationException ex)
             {
-                
-                // The update is sent a second time after reconnecting, so the server may receive
-                // the same delta twice if the first call reached it.
                 InicializaServer();
-                object o = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (o == null)
-                {
-                    return DBNull.Value;
-                }
-                return o;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                object o = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (o == null)
-                {
-                    return DBNull.Value;
-                }
-                return o;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
             }
 			catch(Exception ex)
 			{
@@ -595,8 +581,8 @@ namespace KNmIzeusBD
             }
         }
         /// <summary>
-        /// Runs SQL on the server; after a communication failure or timeout it reconnects, logs in
-        /// and retries once.
+        /// Runs SQL on the server; after a communication failure or timeout it reconnects and logs
+        /// in, but does not run the SQL again, since the first call may have reached the server.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -612,23 +598,15 @@ namespace KNmIzeusBD
             {
                 throw new System.Runtime.InteropServices.COMException(Ex.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException Ex)
             {
                 InicializaServer();
-                // The input is cast again because the failed call may already have replaced the
-                // local array through its out argument.
-                g_aDatosPar = (object[])pDataIN;
-                int iret = com.EjecutarSQL(g_aDatosPar, out g_aDatosPar, out pStError);
-                pDataOUT = g_aDatosPar;
-                return iret;
+                throw new System.Runtime.InteropServices.COMException(Ex.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException Ex)
             {
                 InicializaServer();
-                g_aDatosPar = (object[])pDataIN;
-                int iret = com.EjecutarSQL(g_aDatosPar, out g_aDatosPar, out pStError);
-                pDataOUT = g_aDatosPar;
-                return iret;
+                throw new System.Runtime.InteropServices.COMException(Ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -217,17 +217,17 @@ namespace KNmIzeusBD.Tests
         }
 
         [Fact]
-        public void EjecutarSQLAS_GetRecordsAndAS_ApplyUpdatesReconnectAndRetryOnce()
+        public void AS_GetRecordsRetriesOnceButEjecutarSQLAndAS_ApplyUpdatesAreNotSentTwice()
         {
             Login();
-            Restart();
-            Assert.Single(Sql("select * from clientes where codigo = 1"));
             Restart();
             object parameters = DBNull.Value;
             Provider.AS_GetRecords("clientes", -1, out int count, 0, "", ref parameters, ref owner);
             Assert.Equal(3, count);
-            Restart();
-            Assert.Equal(DBNull.Value, Provider.AS_ApplyUpdates("clientes", new object[] { new object[] { 6, "Eva", "Pasto" } }, 0, out int errors, ref owner));
+            // Each write runs on the server, then its reply is too large for the client.
+            Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "insert into salidas values ('A', 'x') returning hex(zeroblob(40000))" }, out _, out _));
+            Assert.Throws<COMException>(() => Provider.AS_ApplyUpdates("salidas", new object[] { new object[] { "B", "y" }, new object[] { "C", "z", new string('z', 70000) } }, 0, out _, ref owner));
+            Assert.Equal(new object[] { "A", "B" }, Sql("select programa from salidas").Select(row => ((object[])row)[0]));
         }
 
         [Fact]
