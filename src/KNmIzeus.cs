@@ -621,9 +621,9 @@ namespace KNmIzeusBD
         private void InicializaServer()
         { 
             this.Set_Appserver(g_valueA, g_valueB);
-            // Only a login result of 1 is treated as failure; a result of 0, which ProgramLogin
-            // also returns when it cannot reach the server, lets the retry go ahead.
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            // A login result of 1 is a failure, and so is a result of 0 with the number 0 as data
+            // out, which is how ProgramLogin reports that it cannot reach the server.
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
         }
 
@@ -636,7 +636,9 @@ namespace KNmIzeusBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // The previous channel is replaced here without being closed or aborted.
+            // The previous channel, often faulted when this is a reconnect, is aborted and replaced.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<IKNmIzeusWCF>(valueA, valueB).Channel;
         }
 
