@@ -202,12 +202,9 @@ namespace KNmIzeusBD
 		/// <returns>Nombre de los componentes remotos</returns>
 		public object AS_GetProviderNames()
 		{
-			object aux;
-			
 			try 
 			{     
-				aux = com.AS_GetProviderNames();
-				return aux;         
+				return com.AS_GetProviderNames();
 			}
 			catch(FaultException Ex)
 			{
@@ -218,8 +215,7 @@ namespace KNmIzeusBD
                 // The retry after reconnecting happens once; a second failure is thrown from this
                 // catch block as is.
                 InicializaServer();
-                aux = com.AS_GetProviderNames();
-                return aux; 
+                return com.AS_GetProviderNames();
             }
             catch (TimeoutException ex)
             {
@@ -239,12 +235,9 @@ namespace KNmIzeusBD
 		/// <returns>parámetros de conexión</returns>
 		public object AS_GetParams(string ProviderName, ref object OwnerData)
 		{
-			object aux;
-
 			try 
 			{     
-				aux = com.AS_GetParams(ProviderName,ref OwnerData);
-				return aux;         
+				return com.AS_GetParams(ProviderName,ref OwnerData);
 			}
 			catch(FaultException Ex)
 			{
@@ -254,8 +247,7 @@ namespace KNmIzeusBD
             {
                 // Same single reconnect-and-retry rule as the other reads.
                 InicializaServer();
-                aux = com.AS_GetParams(ProviderName, ref OwnerData);
-                return aux; 
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException ex)
             {
@@ -273,11 +265,9 @@ namespace KNmIzeusBD
         /// <param name="OwnerData">Propietario de la información</param>
         public object AS_RowRequest(string ProviderName, object Row,int RequestType, ref object OwnerData)
 		{
-			object aux; 
 			try 
 			{          
-				aux = com.AS_RowRequest(ProviderName,Row,RequestType, ref OwnerData);
-				return aux;         
+				return com.AS_RowRequest(ProviderName,Row,RequestType, ref OwnerData);
 			}
 			catch(FaultException Ex)
 			{
@@ -287,8 +277,7 @@ namespace KNmIzeusBD
             {
                 // Same single reconnect-and-retry rule as the other reads.
                 InicializaServer();
-                aux = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-                return aux; 
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException ex)
             {
@@ -494,9 +483,8 @@ namespace KNmIzeusBD
             {
                 // A non-array argument fails this cast inside the try and is reported through the
                 // general catch with its type name.
-                object[] ppArrPrograma = (object[])pArrPrograma;
                 object[] ArrPrograma;
-                com.BuscarPathProgramaArreglo(ppArrPrograma, pStParams, pStTipUsua, pStCodUsua, out ArrPrograma);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out ArrPrograma);
                 pDataOUT = ArrPrograma;
             }
             catch (FaultException Ex)
@@ -527,10 +515,7 @@ namespace KNmIzeusBD
             {
                 // The cast is inside the try, so a wrong argument type is reported as a
                 // COMException.
-                object[] g_aDatosPar = (object[])pDataIN;
-                int iret = com.GenerarRMT(g_aDatosPar);
-
-                return iret;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException Ex)
             {
@@ -560,8 +545,7 @@ namespace KNmIzeusBD
             {
                 // The company selection is not repeated after a reconnect; InicializaServer only
                 // logs in again.
-                object[] g_aDatosPar = (object[])pDataIN;
-                com.AsignaEmpresa(g_aDatosPar);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException Ex)
             {
