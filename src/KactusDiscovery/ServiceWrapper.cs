@@ -13,13 +13,13 @@ namespace KactusDiscovery
         public T Channel { get; }
 
         /// <summary>
-        /// The address is net.tcp://valueA:valueB/ followed by the contract's name.
+        /// The address is net.tcp://host:port/ followed by the contract's name.
         /// </summary>
-        /// <param name="valueA">Host name or address of the server</param>
-        /// <param name="valueB">Port of the server</param>
-        public ServiceWrapper(string valueA, string valueB)
+        /// <param name="host">Host name or address of the server</param>
+        /// <param name="port">Port of the server</param>
+        public ServiceWrapper(string host, string port)
         {
-            var address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name);
+            var address = new EndpointAddress("net.tcp://" + host + ":" + port + "/" + typeof(T).Name);
             Channel = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), address).CreateChannel();
         }
     }
